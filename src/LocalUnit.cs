@@ -106,7 +106,7 @@ public abstract class LocalUnit : Unit
     /// </summary>
     /// <param name="requiredMoves"></param>
     /// <returns></returns>
-    protected bool MovesLeft(float requiredMoves)
+    protected bool MovesLeft(float requiredMoves = 1)
     {
         return stats.movesPerTurn - moves >= requiredMoves;
     }

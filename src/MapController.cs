@@ -3,27 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
 
-[Serializable]
-public class Biom : ScriptableObject // defines a *biom* of the map
-{
-    // a list of tile types this biom alowes to apper randomly for the automatic map generation
-    // this is not the list of all tiles the biom alowes to apper
-    public List<Tile> mapGenerationTiles = new List<Tile>(); 
-    // the count of tiles this biom should represent while generating the map (rounded down)
-    public int count;
-
-    public Tile borderTile;
-
-    [HideInInspector]
-    // this is a list of all tiles the biom alowes to apper
-    // this is the merging of biomTiles and the modifications of the biomTiles
-    public List<Tile> tiles = new List<Tile>(); // auto filled in the awake function in mapController
-
-    [HideInInspector]
-    // is an id to acces the current tiles id, whitch equels this->tiles[n].id (in saved maps)
-    public int id = -1; // auto filled in the awake function in mapController
-}
-
 public class MapController : MonoBehaviour
 {
     [HideInInspector]

@@ -1,0 +1,6 @@
+/// <summary>
+/// the kind of question the Yes/No panel asks
+/// </summary>
+public enum PermissionType
+{
+}
