@@ -11,6 +11,11 @@ public class NetworkUnit : Unit
     // link to the model renderer to hide in fow
     private MeshRenderer meshRenderer;
 
+    void Start()
+    {
+        targetPos = transform.position;
+    }
+
     /// <summary>
     /// updates the hiding if this unit is on a hided tile (in fog of war)
     /// </summary>

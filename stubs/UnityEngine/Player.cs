@@ -189,12 +189,15 @@ namespace UnityEngine
             if (scripts.Length > 0) sb.Append(" [").Append(string.Join(", ", scripts)).Append(']');
             foreach (Component c in g.components)
             {
-                if (c is TextMeshProUGUI text) sb.Append(" text \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+                if (c is TextMeshProUGUI text) sb.Append(" text \"").Append(text.text.Replace("\n", "\\n")).Append("\" ").Append(text.color);
                 else if (c is InputField field) sb.Append(" input \"").Append(field.text).Append('"');
                 else if (c is Image image) sb.Append(" image ").Append(image.color);
                 else if (c is Button b) sb.Append(b.interactable ? " button interactable" : " button not interactable");
                 else if (c is Renderer r)
+                {
+                    if (!r.enabled) sb.Append(" hidden");
                     foreach (Material m in r.m_Materials) sb.Append(" material ").Append(m == null ? "none" : m.color.ToString());
+                }
             }
             sb.Append('\n');
             foreach (Transform child in t.m_Children.ToArray()) Tree(sb, child, depth + 1);
