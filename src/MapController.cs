@@ -470,7 +470,7 @@ public class MapController : MonoBehaviour
                             }
                         }
                     }
-                    else if (other.player != GameManager.instance.player)
+                    else if (other.player != GameManager.instance.player.manager)
                         col = negativ;
                     else
                         //if other is a unit of own player, ignore this tile

@@ -14,6 +14,7 @@ public class NetworkUnit : Unit
     void Start()
     {
         targetPos = transform.position;
+        UpdateVisibility();
     }
 
     /// <summary>
