@@ -32,6 +32,7 @@ public abstract class LocalUnit : Unit
     {
         //Start Values
         targetPos = transform.position;
+        OnMovesChange();
 
         //Browse moveable spaces, which will be done every time something is changed positions/moves
         moveablePos = new List<Vector2Int>();
