@@ -225,6 +225,7 @@ public class TileHandler : Interacable
 
     public override void OnUnfocus()
     {
+        base.OnUnfocus();
         DespawnTileFrame();
         GameManager.instance.GlobalUI.HideRecourceUI();
     }
