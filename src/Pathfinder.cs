@@ -41,8 +41,8 @@ public class Pathfinder
 
         openList.Add(nodes[startPos.x, startPos.y]);
 
-        // maxCal to stop endless loops
-        for (int maxCal = 0; maxCal < 1000; maxCal++)
+        // maxCal to stop endless loops, an empty open list when the target cannot be reached
+        for (int maxCal = 0; maxCal < 1000 && openList.Count > 0; maxCal++)
         {
             // get lowest F in openList and move to closed
             Node current = GetLowestF(openList);
@@ -80,15 +80,15 @@ public class Pathfinder
                     continue;
                 }
 
-                // Every in-bounds neighbour gets a fresh node whose walkable flag is read from the
-                // map again, so tile changes since construction are seen.
-                nodes[pos.x, pos.y] = new Node(pos, map.TileStandable(pos), current);
+                // Every in-bounds neighbour's walkable flag is read from the map again, so tile
+                // changes since construction are seen.
+                nodes[pos.x, pos.y].walkable = map.TileStandable(pos);
                 if (!nodes[pos.x, pos.y].walkable)
                 {
                     continue;
                 }
 
-                if (closedList.Contains(nodes[pos.x, pos.y]))
+                if (closedList.Contains(nodes[pos.x, pos.y]) || openList.Contains(nodes[pos.x, pos.y]))
                 {
                     continue;
                 }
