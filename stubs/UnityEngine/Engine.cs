@@ -53,7 +53,7 @@ namespace UnityEngine
         internal static int scene = -1, frame;
         internal static double time, fixedTime;
         internal static float deltaTime;
-        internal static bool inFixed, holding, quit, pointerOverUI, prune;
+        internal static bool inFixed, holding, quit, pointerOverUI, overUI, prune;
         internal static Button click;
 
         internal static void Send(MonoBehaviour b, MethodInfo m)
@@ -147,7 +147,8 @@ namespace UnityEngine
             frame++;
             deltaTime = dt;
             time += dt;
-            pointerOverUI = click != null;
+            pointerOverUI = click != null || overUI;
+            overUI = false;
             FlushStarts();
             for (int steps = 0; fixedTime + 0.02 <= time + 1e-6 || (steps == 0 && Input.forceFixed); steps++)
             {
@@ -336,7 +337,7 @@ namespace UnityEngine
             LTDescr.tweens.Clear();
             Input.Reset();
             scene = -1; frame = 0; time = fixedTime = 0; deltaTime = 0;
-            inFixed = holding = quit = pointerOverUI = prune = false;
+            inFixed = holding = quit = pointerOverUI = overUI = prune = false;
             click = null;
         }
     }

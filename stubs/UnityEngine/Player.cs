@@ -82,7 +82,12 @@ namespace UnityEngine
                     Button button = Active().Where(g => g.m_Name == rest).Select(g => g.GetComponent<Button>())
                         .FirstOrDefault(b => b != null && b.interactable && b.enabled);
                     if (button == null) return "no active button named " + rest;
+                    // the mouse is pressed and released over the button, both frames over the UI
                     Engine.click = button;
+                    Press(Input.mouse);
+                    step();
+                    Engine.overUI = true;
+                    Release(Input.mouse);
                     step();
                     return "";
                 case "type":
