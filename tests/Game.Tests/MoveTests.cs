@@ -122,6 +122,7 @@ public class MoveTests
             foreach (string drop in new[] { "drag 1 1 2 2", "key Vertical 1", "scroll -1" })
             {
                 Tap(Pos(MySettler));
+                Do("click TurnButton"); // a UI click does not reach the map
                 Do("wait 3");
                 Vector3 want = MySettler.transform.position + eye.TransformDirection(new Vector3(0, 0, -5));
                 want.x = System.Math.Min(want.x, cam.BoundsX[1]);
