@@ -46,11 +46,8 @@ public class ResearchTests
         using (Game game = new Game())
         using (Peer bob = game.Start())
         {
-            Vector2Int f = Free(1, 0);
-            Flat((f, "Forest"));
-            VillageController village = Found();
-            TileHandler forest = Manager.map.tiles[f.x, f.y];
-            NextTurn(bob);
+            VillageController village = ForestVillage(bob, out TileHandler forest);
+            Vector2Int f = Pos(forest);
             Me.Research(Forestry, village);
             NextTurn(bob);
             Assert.NotNull(forest.InfoSign);
@@ -75,11 +72,8 @@ public class ResearchTests
         using (Game game = new Game())
         using (Peer bob = game.Start())
         {
-            Vector2Int f = Free(1, 0);
-            Flat((f, "Forest"));
-            VillageController village = Found();
-            TileHandler forest = Manager.map.tiles[f.x, f.y];
-            NextTurn(bob);
+            VillageController village = ForestVillage(bob, out TileHandler forest);
+            Vector2Int f = Pos(forest);
             Tap(f);
             Assert.Equal(3, village.productionCoins);
             Assert.False(forest.IsAffordable());

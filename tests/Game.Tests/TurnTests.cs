@@ -41,11 +41,7 @@ public class TurnTests
         {
             Flat();
             Settler settler = MySettler;
-            Vector2Int d = Free(2, 0);
-            Tap(Pos(settler));
-            Do("wait 1");
-            Tap(d);
-            Until(() => settler.transform.position == Manager.ToVector3(d));
+            MoveTwo(settler);
             Assert.Equal(0, Highlights);
             NextTurn(bob);
             Assert.Equal("Turn 1 / 30", Text(Manager.GlobalUI.transform, "TurnInfo"));
@@ -62,11 +58,7 @@ public class TurnTests
         using (Game game = new Game())
         using (Peer bob = game.Start())
         {
-            Vector2Int f = Free(1, 0);
-            Flat((f, "Forest"));
-            VillageController village = Found();
-            TileHandler forest = Manager.map.tiles[f.x, f.y];
-            NextTurn(bob);
+            VillageController village = ForestVillage(bob, out TileHandler forest);
             Assert.Equal(3, village.productionCoins);
             Assert.Equal("3 Production Coins", village.General.GetChild(1).GetComponent<TMPro.TextMeshProUGUI>().text);
             CoinHandler coin = forest.GetComponentInChildren<CoinHandler>();

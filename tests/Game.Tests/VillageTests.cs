@@ -25,6 +25,28 @@ public class VillageTests
         MySettler.UpdateMoveablePos();
     }
 
+    // a village beside a forest tile, after one turn (tiles learn their village at a turn start)
+    internal static VillageController ForestVillage(Peer bob, out TileHandler forest)
+    {
+        Vector2Int f = Free(1, 0);
+        Flat((f, "Forest"));
+        VillageController village = Found();
+        forest = Manager.map.tiles[f.x, f.y];
+        NextTurn(bob);
+        return village;
+    }
+
+    // moves the own settler two tiles away by taps; returns where it stands
+    internal static Vector2Int MoveTwo(Settler settler)
+    {
+        Vector2Int d = Free(2, 0);
+        Tap(Pos(settler));
+        Do("wait 1"); // the camera eases to the settler
+        Tap(d);
+        Until(() => settler.transform.position == Manager.ToVector3(d));
+        return d;
+    }
+
     // the tile (dx, dy) away from the tile, mirrored to stay on the map
     internal static Vector2Int Off(Vector2Int from, int dx, int dy)
     {
@@ -135,11 +157,7 @@ public class VillageTests
         {
             Flat();
             Settler settler = MySettler;
-            Vector2Int d = Free(2, 0);
-            Tap(Pos(settler));
-            Do("wait 1"); // the camera eases to the settler
-            Tap(d);
-            Until(() => settler.transform.position == Manager.ToVector3(d));
+            Vector2Int d = MoveTwo(settler);
             Assert.False(settler.SettleBtn.activeSelf);
             NextTurn(bob);
             Assert.True(settler.SettleBtn.activeSelf);
