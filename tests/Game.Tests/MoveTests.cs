@@ -146,8 +146,10 @@ public class MoveTests
             int mountain = map.Bioms[0].tiles.FindIndex(t => !t.standable);
             for (int y = 0; y < 4; y++)
                 ids[5, y, 1] = mountain; // a wall from (5, 0) to (5, 3)
+            ids[0, 1, 1] = ids[1, 0, 1] = ids[1, 1, 1] = mountain; // (0, 0) boxed in
             map.Build(ids);
             Pathfinder finder = Manager.pathfinder;
+            Assert.Null(finder.FindPath(new Vector2Int(0, 0), new Vector2Int(3, 3)));
             Vector2Int start = new Vector2Int(4, 0), end = new Vector2Int(6, 0);
             Assert.Null(finder.FindPath(start, new Vector2Int(5, 0)));
             Stack<Vector2Int> path = new Stack<Vector2Int>(new[] { new Vector2Int(1, 2), new Vector2Int(1, 1), new Vector2Int(0, 0) });
