@@ -46,6 +46,7 @@ public abstract class LocalUnit : Unit
     {
         GameManager.instance.map.DeleteHighlights();
         player.RemoveInteractable(this);
+        GameManager.instance.OnStartTurn -= StartTurn;
     }
 
     public override void StartTurn()

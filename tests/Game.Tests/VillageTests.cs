@@ -119,6 +119,9 @@ public class VillageTests
             Assert.Equal((Client.instance.myId, 0), (gone.ReadInt(), gone.ReadInt()));
             Packet village = bob.Receive(ServerPackets.spawnVillage);
             Assert.Equal((Client.instance.myId, p.x, p.y), (village.ReadInt(), village.ReadInt(), village.ReadInt()));
+            Do("rightclick");
+            NextTurn(bob);
+            Assert.Equal(0, TurnTests.Highlights); // the settled settler is gone from the turn event
         }
     }
 
