@@ -119,7 +119,7 @@ public class VillageController : Interacable
     public void BuyUnit(LocalUnit unit)
     {
         Vector2Int pos = GameManager.instance.ToVector2Int(transform.position);
-        ClientSend.SpawnUnit(0, pos);
+        ClientSend.SpawnUnit(GameManager.instance.unitPrefabs.IndexOf(unit), pos);
         SubtractCost(unit.stats.cost);
     }
 

@@ -222,6 +222,11 @@ public class VillageTests
             Assert.False(bought.SettleBtn.activeSelf); // too near its village
             Packet spawn = bob.Receive(ServerPackets.spawnUnit);
             Assert.Equal((Client.instance.myId, 0, 1, p.x, p.y), (spawn.ReadInt(), spawn.ReadInt(), spawn.ReadInt(), spawn.ReadInt(), spawn.ReadInt()));
+            LocalUnit second = Object.Instantiate(Manager.unitPrefabs[0], Manager.unitPrefabs[0].transform.parent);
+            Manager.unitPrefabs.Add(second);
+            village.BuyUnit(second);
+            spawn = bob.Receive(ServerPackets.spawnUnit);
+            Assert.Equal((Client.instance.myId, 1), (spawn.ReadInt(), spawn.ReadInt())); // its own unit type
         }
     }
 }
