@@ -250,9 +250,14 @@ public class MapController : MonoBehaviour
                 for (int i = 0; i < count; i++)
                 {
                     Vector2Int pos; // search for a postion keeping the distance
+                    int tries = 0;
                     do
                         pos = new Vector2Int(UnityEngine.Random.Range(0, size.x), UnityEngine.Random.Range(0, size.y));
-                    while (!KeepsDistance(pos, structures, bt.distance));
+                    while (!KeepsDistance(pos, structures, bt.distance) && ++tries < size.x * size.y * 10);
+
+                    // none found: the structures placed so far leave no room for another
+                    if (!KeepsDistance(pos, structures, bt.distance))
+                        break;
 
                     // plase the structure into the structures list
                     // but only if the tile at the position belongs to this biom

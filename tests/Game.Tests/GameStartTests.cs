@@ -114,10 +114,15 @@ public class GameStartTests
         {
             MapController map = Manager.map;
             Tile[,] tiles = null;
-            for (int seed = 1; seed <= 10; seed++)
+            Tile advanced = map.Bioms.SelectMany(b => b.tiles).First(t => t.advanced);
+            for (int seed = 1; seed <= 11; seed++)
             {
+                if (seed == 11) // more structures than their distance leaves room for
+                    (advanced.countPerHoundred, advanced.distance) = (100, map.size.x);
                 Random.InitState(seed);
-                tiles = map.GenerateMap();
+                System.Threading.Tasks.Task<Tile[,]> generating = System.Threading.Tasks.Task.Run(map.GenerateMap);
+                Assert.True(generating.Wait(10000), "the generation hangs");
+                tiles = generating.Result;
                 foreach (Vector2Int c in Cells())
                 {
                     Tile tile = tiles[c.x, c.y];
