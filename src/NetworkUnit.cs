@@ -56,8 +56,8 @@ public class NetworkUnit : Unit
                     Destroy(child.gameObject);
             }
 
-            Instantiate(_model, transform);
-            meshRenderer = GetComponentInChildren<MeshRenderer>();
+            // the old model goes only at the end of the frame, so the renderer comes from the new one
+            meshRenderer = Instantiate(_model, transform).GetComponentInChildren<MeshRenderer>();
         }
     }
 

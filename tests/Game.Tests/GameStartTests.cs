@@ -103,6 +103,10 @@ public class GameStartTests
             Assert.Equal(Manager.unitPrefabs[0].GetComponentInChildren<MeshRenderer>().transform.localScale, model.transform.localScale);
             Assert.Equal(red, model.materials[1].color);
             Assert.Equal(Me.clouds[his.x, his.y].open, model.enabled);
+            unit.model = Manager.unitPrefabs[0].GetComponentInChildren<MeshRenderer>().gameObject; // a new model
+            unit.UpdateVisibility();
+            Player.Frame();
+            Assert.Equal(Me.clouds[his.x, his.y].open, unit.GetComponentInChildren<MeshRenderer>().enabled);
         }
     }
 
