@@ -7,7 +7,7 @@ using UnityEngine.Events;
 public class ResearchNodeHandler : MonoBehaviour
 {
     [SerializeField]
-    Color researchedColor = new Color(68, 198, 176);
+    Color researchedColor = new Color(68 / 255f, 198 / 255f, 176 / 255f);
 
     List<GameObject> arrows = new List<GameObject>();
     bool start = false;
@@ -112,5 +112,6 @@ public class ResearchNodeHandler : MonoBehaviour
     {
         for (int i = 0; i < arrows.Count; i++)
             Destroy(arrows[i]);
+        GameManager.instance.OnResearch -= OnNewResearch;
     }
 }

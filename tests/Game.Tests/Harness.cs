@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -86,6 +87,13 @@ public class Game : IDisposable
         bob.Receive(ServerPackets.spawnUnit);
         Player.RunUntil(() => false, 3);
         return bob;
+    }
+
+    /// <summary>The objects whose methods one of GameManager's events calls.</summary>
+    public static IEnumerable<object> Handlers(string name)
+    {
+        FieldInfo field = typeof(GameManager).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+        return ((Delegate)field.GetValue(Manager)).GetInvocationList().Select(d => d.Target);
     }
 
     public static Settler MySettler { get { return (Settler)Me.manager.Units.Values.First(); } }

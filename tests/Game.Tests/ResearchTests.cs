@@ -34,9 +34,12 @@ public class ResearchTests
             Do("click OK");
             Assert.True(Me.IsResearched(Forestry));
             Assert.Equal(0, village.productionCoins);
-            Assert.Equal(new Color(68, 198, 176), node.colors.normalColor);
+            Assert.Equal(new Color(68 / 255f, 198 / 255f, 176 / 255f), node.colors.normalColor);
             Do("key Cancel");
             Assert.False(menu.gameObject.activeSelf);
+            Object.Destroy(menu.gameObject);
+            Player.Frame();
+            Assert.DoesNotContain(Handlers("OnResearch"), t => (Object)t == null); // the nodes left the event
         }
     }
 
