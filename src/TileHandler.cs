@@ -43,7 +43,14 @@ public class TileHandler : Interacable
         collider.sharedMesh = tileInfo.tilePrefab.GetComponent<MeshFilter>().sharedMesh;
         collider.convex = true;
         transform.tag = "Tile";
+        GameManager.instance.OnResearch -= UpdateUI; // Start runs again on each switch
         GameManager.instance.OnResearch += UpdateUI;
+    }
+
+    private void OnDestroy()
+    {
+        GameManager.instance.OnStartTurn -= StartTurn;
+        GameManager.instance.OnResearch -= UpdateUI;
     }
 
     #region MouseEvents
