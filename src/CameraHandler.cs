@@ -341,6 +341,9 @@ public class CameraHandler : MonoBehaviour
 
     bool IsMouseOverUI()
     {
+        // A touch is its own pointer; the call without its finger id checks only the mouse.
+        if (Input.touchCount > 0)
+            return EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId);
         return EventSystem.current.IsPointerOverGameObject();
     }
 

@@ -137,6 +137,7 @@ namespace UnityEngine.EventSystems
 
         // true in the frame of a UI click
         public bool IsPointerOverGameObject() => Engine.pointerOverUI;
+        public bool IsPointerOverGameObject(int pointerId) => Engine.pointerOverUI;
     }
 }
 
