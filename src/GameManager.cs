@@ -131,7 +131,7 @@ public class GameManager : MonoBehaviour
         if (player.isLocal)      //If the player is local, we have to spawn a local unit in order to have access to the local unit script.
         {
             //Instantiates and sets the position
-            LocalUnit unit = Instantiate(unitPrefab, player.transform).GetComponent<LocalUnit>();
+            LocalUnit unit = Instantiate(unitPrefab, player.transform);
             unit.transform.position = ToVector3(pos);
 
             //If the unit should spawn without moves, its moves for this turn are used up
@@ -147,7 +147,7 @@ public class GameManager : MonoBehaviour
         }
         else                    //If the player is a network player, it will spawn a simple network unit
         {
-            NetworkUnit unit = Instantiate(networkUnit.gameObject, player.transform).GetComponent<NetworkUnit>();
+            NetworkUnit unit = Instantiate(networkUnit, player.transform).GetComponent<NetworkUnit>();
             unit.transform.position = ToVector3(pos);
             unit.model = unitPrefab.GetComponentInChildren<MeshRenderer>().gameObject;
             unit.GetComponentInChildren<MeshRenderer>().materials[1].color = player.color;     //Sets the color
@@ -165,7 +165,7 @@ public class GameManager : MonoBehaviour
     public void SpawnUnit(int _playerId, int _unitId, int key, Vector2Int pos, bool spawnWithMoves = true)
     {
         PlayerManager player = players[_playerId];
-        LocalUnit unitPrefab = unitPrefabs[_unitId].GetComponent<LocalUnit>();
+        LocalUnit unitPrefab = unitPrefabs[_unitId];
 
         SpawnUnit(player, unitPrefab, key, pos, spawnWithMoves);
     }

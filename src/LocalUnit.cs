@@ -150,7 +150,7 @@ public abstract class LocalUnit : Unit
     public void UpdateMoveablePos()
     {
         int steps = stats.fpt;
-        MapController map = GameManager.instance.map.GetComponent<MapController>();
+        MapController map = GameManager.instance.map;
         for (int i = -steps; i <= steps; i++)
         {
             for (int j = -steps; j <= steps; j++)

@@ -246,7 +246,7 @@ public class MapController : MonoBehaviour
 
                 List<Vector2Int> structures = new List<Vector2Int>();
 
-                int count = (int)((float)bt.countPerHoundred / 100f * (float)size.x * (float)size.y);
+                int count = (int)(bt.countPerHoundred / 100f * size.x * size.y);
                 for (int i = 0; i < count; i++)
                 {
                     Vector2Int pos; // search for a postion keeping the distance
@@ -409,7 +409,7 @@ public class MapController : MonoBehaviour
     /// </summary>
     public TileHandler GetTileHandler(Vector2Int pos)
     {
-        return tiles[pos.x, pos.y].GetComponent<TileHandler>();
+        return tiles[pos.x, pos.y];
     }
 
 
@@ -649,7 +649,7 @@ public class MapController : MonoBehaviour
     /// <returns>the new TileHandler</returns>
     public TileHandler SwitchTile(Tile newTile, Vector2Int pos)
     {
-        TileHandler old = tiles[pos.x, pos.y].GetComponent<TileHandler>();
+        TileHandler old = tiles[pos.x, pos.y];
         old.SwitchTile(newTile, 0f);
 
         return old;
@@ -664,7 +664,7 @@ public class MapController : MonoBehaviour
     /// <returns>the village tile handler</returns>
     public TileHandler SpawnVillage(PlayerManager player, Village village, Vector2Int pos)
     {
-        TileHandler old = tiles[pos.x, pos.y].GetComponent<TileHandler>();
+        TileHandler old = tiles[pos.x, pos.y];
         if (old.village != null)
             return null;
 

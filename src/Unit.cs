@@ -65,7 +65,7 @@ public class Unit : Interacable
     }
     void Rotate(Vector3 rotation)
     {
-        LeanTween.rotate(mesh.gameObject, rotation, 0.1f).setEaseInOutQuad();
+        LeanTween.rotate(mesh, rotation, 0.1f).setEaseInOutQuad();
     }
 
     public void MoveTo(Vector3 pos)
