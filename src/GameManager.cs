@@ -63,13 +63,12 @@ public class GameManager : MonoBehaviour
         //Warns if more than one technology shares the same name
         foreach (var tech1 in technologies)
         {
-            string test = tech1.name;
             foreach (var tech2 in technologies)
             {
                 if (tech1 == tech2)
                     continue;
-                if (test == tech2.name)
-                    Debug.LogWarning("There are more than one technology with the name " + test + " assigned");
+                if (tech1.name == tech2.name)
+                    Debug.LogWarning("There are more than one technology with the name " + tech1.name + " assigned");
             }
         }
 

@@ -81,8 +81,8 @@ public class ServerLobbyManager : MonoBehaviour
     /// <param name="_id">player id</param>
     public void DisconnectPlayer(int _id)
     {
-        GameObject playerList = players[_id].gameObject;
-        Destroy(playerList);
+        GameObject playerItem = players[_id].gameObject;
+        Destroy(playerItem);
         players.Remove(_id);
     }
 
